@@ -94,9 +94,7 @@ public class Damageable : MonoBehaviour {
 		float elapsedTime = 0.0f;
 		while (invulnTime < invulnDuration) {
 			elapsedTime += Time.deltaTime;
-			// invulnTime adds the running elapsedTime each frame rather than deltaTime, so it
-			// grows faster than real time.
-			invulnTime += elapsedTime;
+			invulnTime += Time.deltaTime;
 			if (elapsedTime >= invulnFlashInterval) {
 				sr.enabled = !sr.enabled;
 				elapsedTime = 0.0f;
@@ -117,7 +115,7 @@ public class Damageable : MonoBehaviour {
 		float elapsedTime = 0.0f;
 		while (invulnTime < invulnDuration) {
 			elapsedTime += Time.deltaTime;
-			invulnTime += elapsedTime;
+			invulnTime += Time.deltaTime;
 			if (elapsedTime >= invulnFlashInterval) {
 				sr.enabled = !sr.enabled;
 				attachedImg.enabled = !attachedImg.enabled;
