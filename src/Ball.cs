@@ -77,9 +77,9 @@ public class Ball : MonoBehaviour {
 			aud.PlayOneShot(clipHitPaddle);
 		}
 		else {
-			// Other surfaces mirror the current velocity about the first contact normal, keeping
+			// Other surfaces mirror the stored velocity about the first contact normal, keeping
 			// its speed.
-			velocity = Vector2.Reflect(rb.velocity, other.contacts[0].normal);
+			velocity = Vector2.Reflect(velocity, other.contacts[0].normal);
 			switch (other.gameObject.tag) {
 				case "Wall":
 					aud.PlayOneShot(clipHitWall);

@@ -30,7 +30,7 @@ public class Brick : MonoBehaviour {
 	void OnCollisionEnter2D(Collision2D other) {
 		// A hit from the ball or the paddle breaks it.
 		if(other.gameObject.tag == "Ball" || other.gameObject.tag == "Player") {
-			aud.PlayOneShot(clipBreak);
+			AudioSource.PlayClipAtPoint(clipBreak, transform.position);
 			Destroy(gameObject);
 		}
 	}

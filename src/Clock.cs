@@ -268,6 +268,8 @@ public class Clock : Damageable {
 		timeElapsed = 0.0;
 		rb.position = new Vector2(0.0f, 3.0f);
 		clockFaceImg.fillAmount = 0.0f;
+		clockFaceImg.enabled = true;
+		gameObject.tag = "Clock";
 		gameOverText.enabled = false;
 		cgGray.alpha = 0.0f;
 		ball.SetVisible(false);

@@ -251,6 +251,13 @@ public class JobTests {
 
 	[Fact]
 	public void RestartResetsTheGameAndReplaysTheIntro() {
+		Attack();
+		HitClock();
+		PlayUntil(() => !scene.clockFace.img.enabled, 10);
+		scene.Play("r", 1);
+		Assert.Equal("Clock", scene.clock.gameObject.tag);
+		Assert.True(scene.clockFace.img.enabled);
+
 		LoseThePaddle();
 		scene.clock.spawnRate = 2f;
 		scene.ball.moveSpeed = 9f;

@@ -64,12 +64,17 @@ namespace UnityEngine {
 	public class AudioClip : Object {
 	}
 
-	/// <summary>Plays nothing: a one-shot is recorded in Engine.heard, and Play and Stop set isPlaying.</summary>
+	/// <summary>Plays nothing: a one-shot is recorded in Engine.heard at the end of its frame unless its source is destroyed then, and Play and Stop set isPlaying.</summary>
 	public class AudioSource : Behaviour {
 		public bool loop;
 		public bool isPlaying { get; private set; }
 
 		public void PlayOneShot(AudioClip clip) {
+			Engine.oneShots.Add((this, clip));
+		}
+
+		/// <summary>Played from a source of its own, which no destruction cuts off.</summary>
+		public static void PlayClipAtPoint(AudioClip clip, Vector3 position) {
 			Engine.heard.Add(clip);
 		}
 
