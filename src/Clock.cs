@@ -200,8 +200,8 @@ public class Clock : Damageable {
 					attackStateTimer += Time.deltaTime;
 					// Horizontal speed swings between ±1.75 and vertical speed between ±0.5,
 					// giving a weaving path; the ±4 clamp never binds.
-					velocity.x = (float)(1.75f * Mathf.Sin(0.5f * attackStateTimer + 0.5f * Mathf.PI));
-					velocity.y = Mathf.Clamp((float)(0.5f * Mathf.Cos(attackStateTimer)), -4, 4f);
+					velocity.x = 1.75f * Mathf.Sin(0.5f * attackStateTimer + 0.5f * Mathf.PI);
+					velocity.y = Mathf.Clamp(0.5f * Mathf.Cos(attackStateTimer), -4, 4f);
 					rb.velocity = velocity;
 				}
 				break;
@@ -222,8 +222,8 @@ public class Clock : Damageable {
 				break;
 			case ClockState.ATTACKING:
 				attackStateTimer += Time.deltaTime;
-				velocity.x = (float)(1.75f * Mathf.Sin(0.5f * attackStateTimer + 0.5f * Mathf.PI));
-				velocity.y = Mathf.Clamp((float)(0.5f * Mathf.Cos(attackStateTimer)), -4, 4f);
+				velocity.x = 1.75f * Mathf.Sin(0.5f * attackStateTimer + 0.5f * Mathf.PI);
+				velocity.y = Mathf.Clamp(0.5f * Mathf.Cos(attackStateTimer), -4, 4f);
 				rb.velocity = velocity;
 				break;
 			case ClockState.STARTING:
