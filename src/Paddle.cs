@@ -19,8 +19,7 @@ public class Paddle : Damageable {
 	}
 
 	private void FixedUpdate() {
-		float disp = Input.GetAxisRaw("Horizontal");
-		displacement.Set(disp * moveSpeed * Time.deltaTime, 0.0f);
+		displacement.Set(Input.GetAxisRaw("Horizontal") * moveSpeed * Time.deltaTime, 0.0f);
 		// Stops movement toward a wall once the paddle's edge overlaps the wall's inner edge;
 		// moving away stays allowed.
 		if ((rb.position.x + width/2.0f > wallRight.transform.position.x - wallWidth/2.0f && displacement.x > 0) || (rb.position.x - width/2.0f < wallLeft.transform.position.x + wallWidth/2.0f && displacement.x < 0)) {
